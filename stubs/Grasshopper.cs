@@ -104,8 +104,6 @@ namespace Grasshopper.Kernel
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
         {
             Name = name;
-            NickName = nickname;
-            Description = description;
             Category = category;
             SubCategory = subCategory;
             RegisterInputParams(inputs);
@@ -113,8 +111,6 @@ namespace Grasshopper.Kernel
         }
 
         public string Name { get; }
-        public string NickName { get; }
-        public string Description { get; }
         public string Category { get; }
         public string SubCategory { get; }
         public abstract Guid ComponentGuid { get; }

@@ -1,8 +1,8 @@
 // Stand-in for RhinoCommon (Rhino.Geometry, Rhino.Collections), the host CAD system's SDK,
 // which no registry serves and which cannot run here. It holds only the members that rmSolve
 // calls, plus what the example and tests need to make input. Curves are held as their
-// control points and evaluated as that polygon, which is exact for lines, polylines and
-// degree-1 NURBS curves, the only curves rmSolve relaxes.
+// control points, parameterised by point index and evaluated as that polygon, which is exact
+// for lines, polylines and degree-1 NURBS curves, the only curves rmSolve relaxes.
 using System;
 using System.Collections;
 using System.Collections.Generic;

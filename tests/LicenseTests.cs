@@ -18,12 +18,13 @@ namespace rmSolve.Tests
             {
                 var menu = new ContextMenuStrip();
                 solver.AppendAdditionalMenuItems(menu);
+                var before = Application.OpenForms.OfType<LicenseInfo>().ToList();
                 menu.Items.Cast<ToolStripItem>().Single(item => item.Text == "License info...").PerformClick();
 
-                LicenseInfo window = Application.OpenForms.OfType<LicenseInfo>().Single();
+                LicenseInfo window = Application.OpenForms.OfType<LicenseInfo>().Except(before).Single();
                 Assert.Equal("RhinoMembrane", window.Text);
                 Assert.Equal("URS Not availble\r\nTrial 1000 Dofs", window.Controls.Cast<Control>().Single().Text);
-                window.Close();
+                window.Dispose();
             }
         }
 

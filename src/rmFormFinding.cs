@@ -678,6 +678,7 @@ namespace rmSolve
 
             for (int i = 0; i < curves.Count; i++)
             {
+                if (curves[i] == null) continue;
                 Rhino.Geometry.Interval interval = curves[i].Domain;
                 double delta = (interval.Max - interval.Min) / (double)n;
                 List<double> indices = new List<double>();

@@ -58,6 +58,7 @@ namespace rmSolve
             List<Point3d> fcList = new List<Point3d>();
             for (int k = 0; k < omeshes.Count; k++)
             {
+                if (omeshes[k] == null) continue;
                 for (int i = 0; i < omeshes[k].Faces.Count; i++)
                 {
                     Point3f p0 = omeshes[k].Vertices[omeshes[k].Faces[i].A];

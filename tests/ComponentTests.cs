@@ -123,7 +123,7 @@ namespace rmSolve.Tests
             mesh.Vertices.Add(0, 4, 4);
             mesh.Faces.AddFace(0, 1, 2, 3);
             mesh.Faces.AddFace(0, 1, 2);
-            List<Point3d> centers = Host.Run(new rmMeshFaceCenter(), new List<Mesh> { mesh }).Output(0).Cast<Point3d>().ToList();
+            List<Point3d> centers = Host.Run(new rmMeshFaceCenter(), new List<Mesh> { null, mesh }).Output(0).Cast<Point3d>().ToList();
             double[] expected = { 2, 2, 1, 8 / 3.0, 4 / 3.0, 0 };
             double[] actual = centers.SelectMany(c => new[] { c.X, c.Y, c.Z }).ToArray();
             Assert.Equal(expected.Length, actual.Length);
@@ -133,12 +133,12 @@ namespace rmSolve.Tests
         [Fact]
         public void SplitCurveGivesEqualParameterPieces()
         {
-            var curves = new List<Curve> { new LineCurve(new Point3d(0, 0, 0), new Point3d(8, 0, 0)) };
+            var curves = new List<Curve> { null, new LineCurve(new Point3d(0, 0, 0), new Point3d(8, 0, 0)) };
             List<LineCurve> pieces = Host.Run(new SplitCurve(), curves, 4).Output(0).Cast<LineCurve>().ToList();
             Assert.Equal(new double[] { 0, 2, 4, 6 }, pieces.Select(p => p.Line.From.X));
             Assert.Equal(new double[] { 2, 4, 6, 8 }, pieces.Select(p => p.Line.To.X));
 
-            Assert.Same(curves[0], Host.Run(new SplitCurve(), curves, 1).Output(0).Single());
+            Assert.Same(curves[1], Host.Run(new SplitCurve(), curves, 1).Output(0)[1]);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace rmSolve
 
 
             int res = rmnet.Begin();
-            if (res != 0)
+            if (res != rmUtil.RM_OK)
             {
                 return;
             }
@@ -217,7 +217,7 @@ namespace rmSolve
             }// rof meshes
 
 
-            if (res != 0)
+            if (res != rmUtil.RM_OK)
             {
                 return;
             }
@@ -384,12 +384,12 @@ namespace rmSolve
 
                 rmnet.beginObject(cable_gid);
                 res = rmnet.makeNodes(cnodes);
-                if (res != 0)
+                if (res != rmUtil.RM_OK)
                 {
                     return;
                 }
                 res = rmnet.makeCables(cables);
-                if (res != 0)
+                if (res != rmUtil.RM_OK)
                 {
                     return;
                 }
@@ -414,7 +414,7 @@ namespace rmSolve
 
                 }//
                 res = rmnet.makeGlobNodes(cnodes2);
-                if (res != 0)
+                if (res != rmUtil.RM_OK)
                 {
                     return;
                 }
@@ -427,7 +427,7 @@ namespace rmSolve
             active_elements = rmnet.formFind();
 
 
-            if (active_elements == 0)
+            if (active_elements == rmUtil.RM_OK)
             {
                 double n_Wmin = rmnet.minWarp();
                 double n_Wmax = rmnet.maxWarp();
@@ -505,11 +505,11 @@ namespace rmSolve
             {
                 switch (active_elements)
                 {
-                    case 1: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without nodes"); break;
-                    case 100: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without degrees of freedom (DOFS)"); break;
-                    case 200: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without restraints."); break;
-                    case 300: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "N° DOFS > Max DOFS.Check license data"); break;
-                    case 500: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Quad meshes are not supported in NFDM Solver!"); break;
+                    case rmUtil.RM_ERR_NULLNODE: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without nodes"); break;
+                    case rmUtil.RM_ERR_ZERODOF: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without degrees of freedom (DOFS)"); break;
+                    case rmUtil.RM_ERR_NOREST: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without restraints."); break;
+                    case rmUtil.RM_ERR_MAXDOF: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "N° DOFS > Max DOFS.Check license data"); break;
+                    case rmUtil.RM_ERR_QUAD: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Quad meshes are not supported in NFDM Solver!"); break;
                     default: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solver failed to find a solution!"); break;
                 }
             }

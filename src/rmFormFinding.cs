@@ -52,7 +52,7 @@ namespace rmSolve
 
             int param = 0;
             int steps = 0;
-            int active_elements = 0;
+            int solve_result = 0;
             if (!DA.GetData(param++, ref steps)) return;
 
             double epsilon = 1;
@@ -64,14 +64,14 @@ namespace rmSolve
             List<Curve> curves = new List<Curve>();
             if (!DA.GetDataList(param++, curves)) return;
 
-            bool have_constraints = false;
+            bool have_pressure = false;
 
             List<Point3d> constrainedPoints = new List<Point3d>();
             if (!DA.GetDataList(param++, constrainedPoints)) return;
 
 
-            List<int> aditionalConstrainedPoints = new List<int>();
-            if (!DA.GetDataList(param++, aditionalConstrainedPoints)) return;
+            List<int> optionalRestraints = new List<int>();
+            if (!DA.GetDataList(param++, optionalRestraints)) return;
 
 
             bool use_URS = false;
@@ -97,10 +97,10 @@ namespace rmSolve
                 this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "URS engine not available");
 
             }
-            List<Color> ugly_c = new List<Color>();
-            List<Color> ugly_d = new List<Color>();
-            List<double> ugly_x = new List<double>();
-            List<double> ugly_y = new List<double>();
+            List<Color> warpColours = new List<Color>();
+            List<Color> weftColours = new List<Color>();
+            List<double> warpStress = new List<double>();
+            List<double> weftStress = new List<double>();
 
             for (int i = 0; i < meshes.Count; i++)
             {
@@ -162,7 +162,7 @@ namespace rmSolve
                 orto[1].y = weftDir.Y;
                 orto[1].z = weftDir.Z;
                 rmnet.setWarpWeftDirs(orto);
-                have_constraints |= (Math.Abs(pressio_base) > 0.0);
+                have_pressure |= (Math.Abs(pressio_base) > 0.0);
 
                 rmToolCommon.fpoint[] nodes = new rmToolCommon.fpoint[meshes[i].Vertices.Count];
                 for (int v = 0; v < meshes[i].Vertices.Count; v++)
@@ -224,7 +224,7 @@ namespace rmSolve
 
             int n_nodes = 0;
             int n_elements = 0;
-            ArrayList nurbes = new ArrayList();
+            ArrayList cable_curves = new ArrayList();
             for (int i = 0; i < curves.Count; i++)
             {
                 if (curves[i] == null)
@@ -238,7 +238,7 @@ namespace rmSolve
                     if (cable_net.Degree == 1)
                     {
                         // cable network !
-                        nurbes.Add(cable_net);
+                        cable_curves.Add(cable_net);
                         n_nodes += 2;
                         n_elements++;
                     }
@@ -246,14 +246,14 @@ namespace rmSolve
                 else if (curves[i].GetType() == typeof(LineCurve))
                 {
                     LineCurve crv = (LineCurve)curves[i];
-                    nurbes.Add(crv);
+                    cable_curves.Add(crv);
                     n_nodes += 2;
                     n_elements++;
                 }//
                 else if (curves[i].GetType() == typeof(PolylineCurve))
                 {
                     PolylineCurve pol = (PolylineCurve)curves[i];
-                    nurbes.Add(pol);
+                    cable_curves.Add(pol);
                     n_elements += (pol.PointCount - 1);
                     n_nodes += pol.PointCount;
                 }//
@@ -263,7 +263,7 @@ namespace rmSolve
             Guid cable_gid = Guid.NewGuid();
             rmToolCommon.fpoint[] cnodes = new rmToolCommon.fpoint[1];
             rmToolCommon.cableData[] cables = new rmToolCommon.cableData[1];
-            int n_cables = (int)nurbes.Count;
+            int n_cables = (int)cable_curves.Count;
             if (n_cables > 0)
             {
 
@@ -273,7 +273,7 @@ namespace rmSolve
                 int contc = 0;
                 for (int i = 0; i < n_cables; i++)
                 {
-                    global::Rhino.Geometry.GeometryBase b = (global::Rhino.Geometry.GeometryBase)(nurbes[i]);
+                    global::Rhino.Geometry.GeometryBase b = (global::Rhino.Geometry.GeometryBase)(cable_curves[i]);
                     double Q = 1.0;
                     if (!b.UserDictionary.TryGetDouble("ixq_", out Q)) Q = 1.0;
                     int type = 0;
@@ -296,23 +296,23 @@ namespace rmSolve
 
                     double material = 1e+6;
                     if (!b.UserDictionary.TryGetDouble("ixE_", out material)) material = 1e+6;
-                    double L_ = 0.0;
-                    if (b.UserDictionary.TryGetDouble("ixLr_", out L_))
+                    double Lr = 0.0;
+                    if (b.UserDictionary.TryGetDouble("ixLr_", out Lr))
                     {
-                        if (L_ > 0) mflags |= 2u;
+                        if (Lr > 0) mflags |= 2u;
                     }
 
-                    if (nurbes[i].GetType() == typeof(Rhino.Geometry.NurbsCurve))
+                    if (cable_curves[i].GetType() == typeof(Rhino.Geometry.NurbsCurve))
                     {
                         // single nurbs element (truss') ! ! !
-                        Rhino.Geometry.NurbsCurve c = (Rhino.Geometry.NurbsCurve)(nurbes[i]);
+                        Rhino.Geometry.NurbsCurve c = (Rhino.Geometry.NurbsCurve)(cable_curves[i]);
                         cables[contc] = new rmToolCommon.cableData();
                         cables[contc].type = type;
                         cables[contc].Qwarp = Q;
                         cables[contc].F = Q;
                         cables[contc].mflags = mflags;
                         cables[contc].E = material;
-                        cables[contc].Lr = L_;
+                        cables[contc].Lr = Lr;
                         cables[contc].index[0] = contn;
                         cables[contc].index[1] = contn + 1;
 
@@ -327,16 +327,16 @@ namespace rmSolve
                         contn += 2;
                         contc++;
                     }//
-                    else if (nurbes[i].GetType() == typeof(Rhino.Geometry.LineCurve))
+                    else if (cable_curves[i].GetType() == typeof(Rhino.Geometry.LineCurve))
                     {
-                        Rhino.Geometry.LineCurve c = (Rhino.Geometry.LineCurve)(nurbes[i]);
+                        Rhino.Geometry.LineCurve c = (Rhino.Geometry.LineCurve)(cable_curves[i]);
                         cables[contc] = new rmToolCommon.cableData();
                         cables[contc].type = type;
                         cables[contc].Qwarp = Q;
                         cables[contc].F = Q;
                         cables[contc].mflags = mflags;
                         cables[contc].E = material;
-                        cables[contc].Lr = L_;
+                        cables[contc].Lr = Lr;
                         cables[contc].index[0] = contn;
                         cables[contc].index[1] = contn + 1;
 
@@ -351,9 +351,9 @@ namespace rmSolve
                         contn += 2;
                         contc++;
                     }//
-                    else if (nurbes[i].GetType() == typeof(Rhino.Geometry.PolylineCurve))
+                    else if (cable_curves[i].GetType() == typeof(Rhino.Geometry.PolylineCurve))
                     {
-                        PolylineCurve pol = (PolylineCurve)nurbes[i];
+                        PolylineCurve pol = (PolylineCurve)cable_curves[i];
 
                         int np = pol.PointCount;
                         for (int k = 0; k < np; k++)
@@ -370,7 +370,7 @@ namespace rmSolve
                                 cables[contc].F = Q;
                                 cables[contc].mflags = mflags;
                                 cables[contc].E = material;
-                                cables[contc].Lr = L_;
+                                cables[contc].Lr = Lr;
                                 cables[contc].index[0] = contn;
                                 cables[contc].index[1] = contn + 1;
                                 contc++;
@@ -394,26 +394,26 @@ namespace rmSolve
                     return;
                 }
                 rmnet.endObject();
-            }// fi nurbes
+            }// fi cable_curves
 
             int n_global = constrainedPoints.Count;
             if (n_global > 0)
             {
-                rmToolCommon.fpoint[] cnodes2 = new rmToolCommon.fpoint[n_global];
+                rmToolCommon.fpoint[] glob_nodes = new rmToolCommon.fpoint[n_global];
                 for (int i = 0; i < n_global; i++)
                 {
-                    cnodes2[i] = new rmToolCommon.fpoint();
-                    cnodes2[i].x = constrainedPoints[i].X;
-                    cnodes2[i].y = constrainedPoints[i].Y;
-                    cnodes2[i].z = constrainedPoints[i].Z;
-                    cnodes2[i].restraint = 7;
-                    if (i < aditionalConstrainedPoints.Count)
+                    glob_nodes[i] = new rmToolCommon.fpoint();
+                    glob_nodes[i].x = constrainedPoints[i].X;
+                    glob_nodes[i].y = constrainedPoints[i].Y;
+                    glob_nodes[i].z = constrainedPoints[i].Z;
+                    glob_nodes[i].restraint = 7;
+                    if (i < optionalRestraints.Count)
                     {
-                        cnodes2[i].restraint = aditionalConstrainedPoints[i];
+                        glob_nodes[i].restraint = optionalRestraints[i];
                     }
 
                 }//
-                res = rmnet.makeGlobNodes(cnodes2);
+                res = rmnet.makeGlobNodes(glob_nodes);
                 if (res != rmUtil.RM_OK)
                 {
                     return;
@@ -423,11 +423,11 @@ namespace rmSolve
 
 
             // set steps and form find ! ! ! !
-            rmnet.setFFSteps(gsteps, steps, 0.001, have_constraints);
-            active_elements = rmnet.formFind();
+            rmnet.setFFSteps(gsteps, steps, 0.001, have_pressure);
+            solve_result = rmnet.formFind();
 
 
-            if (active_elements == rmUtil.RM_OK)
+            if (solve_result == rmUtil.RM_OK)
             {
                 double n_Wmin = rmnet.minWarp();
                 double n_Wmax = rmnet.maxWarp();
@@ -455,11 +455,11 @@ namespace rmSolve
 
                         int rgb = (int)rmnet.GetColor(n_Wmin, n_Wmax, nodes[j].sx);
                         System.Drawing.Color cx = System.Drawing.Color.FromArgb(rgb);
-                        ugly_c.Add(cx);
+                        warpColours.Add(cx);
 
                         rgb = (int)rmnet.GetColor(n_Fmin, n_Fmax, nodes[j].sy);
                         System.Drawing.Color cy = System.Drawing.Color.FromArgb(rgb);
-                        ugly_d.Add(cy);
+                        weftColours.Add(cy);
 
                     }
 
@@ -474,8 +474,8 @@ namespace rmSolve
                     // cargamos las tensiones en X e Y del mesh ! ! 
                     for (var j = 0; j < meshes[i].Faces.Count; j++)
                     {
-                        ugly_x.Add(fd[j].cauchy_x);
-                        ugly_y.Add(fd[j].cauchy_y);
+                        warpStress.Add(fd[j].cauchy_x);
+                        weftStress.Add(fd[j].cauchy_y);
                     }// rof
 
 
@@ -503,7 +503,7 @@ namespace rmSolve
             }// fi actvie
             else
             {
-                switch (active_elements)
+                switch (solve_result)
                 {
                     case rmUtil.RM_ERR_NULLNODE: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without nodes"); break;
                     case rmUtil.RM_ERR_ZERODOF: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Model without degrees of freedom (DOFS)"); break;
@@ -513,10 +513,10 @@ namespace rmSolve
                     default: AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Solver failed to find a solution!"); break;
                 }
             }
-            DA.SetDataList(2, ugly_x);
-            DA.SetDataList(3, ugly_y);
-            DA.SetDataList(4, ugly_c);
-            DA.SetDataList(5, ugly_d);
+            DA.SetDataList(2, warpStress);
+            DA.SetDataList(3, weftStress);
+            DA.SetDataList(4, warpColours);
+            DA.SetDataList(5, weftColours);
 
             res = rmnet.End();
             return;

@@ -263,7 +263,7 @@ namespace rmSolve
             Guid cable_gid = Guid.NewGuid();
             rmToolCommon.fpoint[] cnodes = new rmToolCommon.fpoint[1];
             rmToolCommon.cableData[] cables = new rmToolCommon.cableData[1];
-            int n_cables = (int)cable_curves.Count;
+            int n_cables = cable_curves.Count;
             if (n_cables > 0)
             {
 
@@ -273,7 +273,7 @@ namespace rmSolve
                 int contc = 0;
                 for (int i = 0; i < n_cables; i++)
                 {
-                    global::Rhino.Geometry.GeometryBase b = (global::Rhino.Geometry.GeometryBase)(cable_curves[i]);
+                    GeometryBase b = (GeometryBase)cable_curves[i];
                     double Q = 1.0;
                     if (!b.UserDictionary.TryGetDouble("ixq_", out Q)) Q = 1.0;
                     int type = 0;
@@ -680,11 +680,11 @@ namespace rmSolve
             {
                 if (curves[i] == null) continue;
                 Rhino.Geometry.Interval interval = curves[i].Domain;
-                double delta = (interval.Max - interval.Min) / (double)n;
+                double delta = (interval.Max - interval.Min) / n;
                 List<double> indices = new List<double>();
                 for (int j = 0; j < n - 1; j++)
                 {
-                    double param = interval.Min + ((double)(j + 1) * delta);
+                    double param = interval.Min + ((j + 1) * delta);
 					indices.Add(param);
                 }//rof
 

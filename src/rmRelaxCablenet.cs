@@ -79,7 +79,7 @@ namespace rmSolve
             if (!DA.GetDataList(3, curveList)) return;
 
          
-            bool bRegular = false;
+            bool hasPressure = false;
 
             List<Point3d> globalFixList = new List<Point3d>();
             DA.GetDataList(4, globalFixList);
@@ -90,16 +90,15 @@ namespace rmSolve
             bool useURS = false;
             if (!DA.GetData(6, ref useURS)) return;
 
-            List<Guid> nakedNodes = new List<Guid>();
 
 
             if (Solve.Begin() != rmUtil.RM_OK) return;
 
             Solve.setEpsilon(welding);
 
-            bool noURS=Solve.EnableURS_Solver(useURS);
+            bool ursEnabled=Solve.EnableURS_Solver(useURS);
 
-            if(useURS && !noURS)
+            if(useURS && !ursEnabled)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "URS engine not available");
 
@@ -328,7 +327,7 @@ namespace rmSolve
             }
 
 
-            Solve.setFFSteps(loops,steps,1e-3, bRegular);
+            Solve.setFFSteps(loops,steps,1e-3, hasPressure);
             int solRet = Solve.formFind();
 
      

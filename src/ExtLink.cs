@@ -58,11 +58,11 @@ namespace rmSolve
         /// <param name="DA">The DA object is used to retrieve from inputs and store in outputs.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var c_ = new List<Curve>();
-            if (!DA.GetDataList(0, c_))
+            var curves = new List<Curve>();
+            if (!DA.GetDataList(0, curves))
                 return;
 
-            var c = new List<Curve>();
+            var taggedCurves = new List<Curve>();
             var q0 = double.NaN;
             if (!DA.GetData(1, ref q0))
                 return;
@@ -87,49 +87,47 @@ namespace rmSolve
             if (!DA.GetData(6, ref Lr))
                 return;
 
-            for (int i = 0; i < c_.Count; i++)
+            for (int i = 0; i < curves.Count; i++)
             {
-                if (c_[i] is null) continue; 
-                if (c_[i].GetType() == typeof(Rhino.Geometry.NurbsCurve))
+                if (curves[i] is null) continue; 
+                if (curves[i].GetType() == typeof(Rhino.Geometry.NurbsCurve))
                 {
-                    NurbsCurve c1 = (NurbsCurve)c_[i];
+                    NurbsCurve c1 = (NurbsCurve)curves[i];
                     if (c1.Degree == 1)
                     {
                         c1.UserDictionary.Set("ixq_", q0);
                         c1.UserDictionary.Set("ixt_", type);
                         c1.UserDictionary.Set("ixfdm_", fdm);
                         c1.UserDictionary.Set("ixE_", E);
-                        c1.UserDictionary.Set("ixE_", E);
                         c1.UserDictionary.Set("ixSeed_", ixSeed);
                         c1.UserDictionary.Set("ixLr_", Lr);
-                        c.Add(c1);
+                        taggedCurves.Add(c1);
                     }
                 }
-                else if (c_[i].GetType() == typeof(Rhino.Geometry.LineCurve))
+                else if (curves[i].GetType() == typeof(Rhino.Geometry.LineCurve))
                 {
-                    LineCurve c1 = (LineCurve)c_[i];
+                    LineCurve c1 = (LineCurve)curves[i];
                     c1.UserDictionary.Set("ixq_", q0);
                     c1.UserDictionary.Set("ixt_", type);
                     c1.UserDictionary.Set("ixfdm_", fdm);
                     c1.UserDictionary.Set("ixE_", E);
-                    c1.UserDictionary.Set("ixE_", E);
                     c1.UserDictionary.Set("ixSeed_", ixSeed);
                     c1.UserDictionary.Set("ixLr_", Lr);
-                    c.Add(c1);
+                    taggedCurves.Add(c1);
                 }
-                else if(c_[i].GetType() == typeof(Rhino.Geometry.PolylineCurve))
+                else if(curves[i].GetType() == typeof(Rhino.Geometry.PolylineCurve))
                 {
-                    PolylineCurve c1 = (PolylineCurve)c_[i];
+                    PolylineCurve c1 = (PolylineCurve)curves[i];
                     c1.UserDictionary.Set("ixq_", q0);
                     c1.UserDictionary.Set("ixt_", type);
                     c1.UserDictionary.Set("ixfdm_", fdm);
                     c1.UserDictionary.Set("ixE_", E);
                     c1.UserDictionary.Set("ixSeed_", ixSeed);
                     c1.UserDictionary.Set("ixLr_", Lr);
-                    c.Add(c1);
+                    taggedCurves.Add(c1);
                 }
             }
-            DA.SetDataList(0, c);
+            DA.SetDataList(0, taggedCurves);
         }
 
         /// <summary>

@@ -52,10 +52,10 @@ namespace rmSolve
         {
             
           
-            List<Mesh> plist = new List<Mesh>();
+            List<Mesh> meshes = new List<Mesh>();
             
-            if (!DA.GetDataList(0, plist)) return;
-            if (plist.Count == 0) return;
+            if (!DA.GetDataList(0, meshes)) return;
+            if (meshes.Count == 0) return;
             
             double minAngle = double.NaN;
             if (!DA.GetData(1,ref minAngle)) return;
@@ -68,9 +68,9 @@ namespace rmSolve
 
             List<Polyline> pbreaklist = new List<Polyline>();
 
-            for (int i= 0; i <plist.Count; i++)
+            for (int i= 0; i <meshes.Count; i++)
             {
-                Polyline[] poly = plist[i].GetNakedEdges();
+                Polyline[] poly = meshes[i].GetNakedEdges();
                 if (poly == null) continue;
                 for (int k = 0; k < poly.Length; k++)
                 {
@@ -180,9 +180,7 @@ namespace rmSolve
         {
             get
             {
-                Bitmap bm = Resource1.Surfeace_Planer;
-
-                return bm;
+                return Resource1.Surfeace_Planer;
             }
         }
         /// <summary>

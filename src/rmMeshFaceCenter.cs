@@ -94,9 +94,7 @@ namespace rmSolve
         {
             get
             {
-                Bitmap bm = Resource1.face_center;
-
-                return bm;
+                return Resource1.face_center;
             }
         }
 

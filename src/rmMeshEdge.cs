@@ -70,6 +70,7 @@ namespace rmSolve
 
             for (int i= 0; i <meshes.Count; i++)
             {
+                if (meshes[i] == null) continue;
                 Polyline[] poly = meshes[i].GetNakedEdges();
                 if (poly == null) continue;
                 for (int k = 0; k < poly.Length; k++)

@@ -101,7 +101,7 @@ namespace rmSolve.Tests
         public void MeshEdgeBreaksNakedEdgesWithinTheAngleWindow()
         {
             // a 2 x 2 flat grid: one closed naked loop of 8 edges, right angles at the 4 corners, straight between
-            var meshes = new List<Mesh> { Host.Grid(2, 2, (i, j) => 0) };
+            var meshes = new List<Mesh> { null, Host.Grid(2, 2, (i, j) => 0) };
             List<Polyline> corners = Host.Run(new rmMeshEdge(), meshes).Output(0).Cast<Polyline>().ToList();
             Assert.Equal(4, corners.Count);
             Assert.All(corners, p => Assert.Equal(3, p.Count));
